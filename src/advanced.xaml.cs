@@ -59,6 +59,7 @@ namespace Plugin_ASLBreathEffort {
                 if (parent != null)
                 {
                     parent = VisualTreeHelper.GetParent(parent);
+                    if (parent == null) return; //Reached the root: no BreathEffort among the ancestors
                     parentname = parent.DependencyObjectType.Name;
                 }
             }
@@ -72,6 +73,7 @@ namespace Plugin_ASLBreathEffort {
             this.pressure_profile.ItemsSource = BEViewModel.Effort.PressureProfile;
 
             //Catch the event of the effort being recomputed, like paramters change and triggers a graph update
+            BEViewModel.Effort.PropertyChanged -= UpdateGraph; //Loaded can fire again: keep a single handler
             BEViewModel.Effort.PropertyChanged += UpdateGraph;
 
         }
