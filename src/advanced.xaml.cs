@@ -28,7 +28,7 @@ namespace Plugin_ASLBreathEffort {
             // Keys mirror the VariableName strings that BreathEffortHandler.UpdateData switches
             // on. Dictionary.Add throws on a repeated key, so each name may appear only once.
             ControlModels.Add("spont_pause_percent", this.pause.DataContext as RadialSliderProperties);
-            ControlModels.Add("spont_insp_pressure", this.insp_pressue.DataContext as RadialSliderProperties);
+            ControlModels.Add("spont_insp_pressure", this.insp_pressure.DataContext as RadialSliderProperties);
             ControlModels.Add("spont_exp_pressure", this.exp_pressure.DataContext as RadialSliderProperties);
             ControlModels.Add("insp_rise", this.insp_rise.DataContext as RadialSliderProperties);
             ControlModels.Add("insp_hold", this.insp_hold.DataContext as RadialSliderProperties);
@@ -47,7 +47,7 @@ namespace Plugin_ASLBreathEffort {
         /// </summary>
         public void SetParams(object sender, EventArgs e) {
             //Looks into the parent tree to find BreathEffort's visual node
-            DependencyObject parent = VisualTreeHelper.GetParent(this as DependencyObject);
+            DependencyObject parent = VisualTreeHelper.GetParent(this);
 
             if (parent == null) return; //Case when this Instance is not displayed in a BreathEffort visual node
 
