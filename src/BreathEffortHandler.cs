@@ -188,11 +188,10 @@ namespace Plugin_ASLBreathEffort
             RadialSliderProperties model = sender as RadialSliderProperties;
             // Convert.ToByte throws OverflowException for values outside 0–255, so slider ranges
             // have to fit in a byte.
-            string varname = model.VariableName;
 
 
             // A name that matches no case changes nothing and triggers no recomputation.
-            switch (varname) {
+            switch (model.VariableName) {
                 case "breathing_rate":
                     this.Rate = Convert.ToByte(model.SliderValue);
                     break;
@@ -290,7 +289,7 @@ namespace Plugin_ASLBreathEffort
 
             // Rise of 26 % at 12 per minute: 1.3 s, so the loop runs while j < 665.6, which gives
             // samples 0 to 665.
-            double duration = (double)_inspRise / (double)100 * period;
+            double duration = (double)_inspRise / 100 * period;
             // A quarter period per phase: sin(2π·t/(4·duration)) reaches 1 at t = duration, so
             // pressure goes from 0 down to -InspPressure. A 0 % phase makes omega infinite, but
             // its loop body never runs.
@@ -316,7 +315,7 @@ namespace Plugin_ASLBreathEffort
             //time gap of j/512 already added to the list
             startTime += duration;
 
-            duration = (double)_inspHold / (double)100 * period;
+            duration = (double)_inspHold / 100 * period;
 
             //Plateau
             while (j < (duration + startTime) * 512) {
@@ -328,7 +327,7 @@ namespace Plugin_ASLBreathEffort
 
             startTime += duration;
 
-            duration = (double)_inspRelease / (double)100 * period;
+            duration = (double)_inspRelease / 100 * period;
             omega = 1 / (duration * 4);
             i = 0;
 
@@ -345,7 +344,7 @@ namespace Plugin_ASLBreathEffort
             }
             startTime += duration;
 
-            duration = (double)_pause / (double)100 * period;
+            duration = (double)_pause / 100 * period;
             while (j < (duration + startTime) * 512) {
                 if (j < time.Length) {
 					Values.Add(new Data { Time = time[j], Pressure = 0 });
@@ -354,7 +353,7 @@ namespace Plugin_ASLBreathEffort
 			}
             startTime += duration;
 
-            duration = (double)_expRise / (double)100 * period;
+            duration = (double)_expRise / 100 * period;
 			omega = 1 / (duration * 4);
 			i = 0;
 
@@ -371,7 +370,7 @@ namespace Plugin_ASLBreathEffort
 			}
             startTime += duration;
 
-            duration = (double)_expHold / (double)100 * period;
+            duration = (double)_expHold / 100 * period;
 
             while (j < (duration + startTime) * 512) {
                 if (j < time.Length) {
@@ -381,7 +380,7 @@ namespace Plugin_ASLBreathEffort
 			}
             startTime += duration;
 
-			duration = (double)_expRelease / (double)100 * period;
+			duration = (double)_expRelease / 100 * period;
 			omega = 1 / (duration * 4);
 			i = 0;
 
@@ -440,17 +439,17 @@ namespace Plugin_ASLBreathEffort
             //Number of points in the effort list. Based on a Fs = 512Hz.
             double[] time = new double[(int)(512.0 * period)];
 
-            byte a = 10;
+            byte timeConstantsPerPhase = 10;
 
             for (int t = 0; t < time.Length; t++) {
                 time[t] = (double)t / 512;
             }
             double startTime = 0; //current start time of the computed slope
 
-            double duration = (double)_inspRise / (double)100 * period;
+            double duration = (double)_inspRise / 100 * period;
             // tau = duration / 10, so by the end of a phase e^(-t/tau) = e^-10 ≈ 4.5e-5. The curve
             // reaches about 99.995 % of its target.
-            double tau = duration / a;
+            double tau = duration / timeConstantsPerPhase;
             int i = 0;
             int j = 0;
 
@@ -468,7 +467,7 @@ namespace Plugin_ASLBreathEffort
             //time gap of j/512 already added to the list
             startTime += duration;
 
-            duration = (double)_inspHold / (double)100 * period;
+            duration = (double)_inspHold / 100 * period;
 
             //Plateau
             while (j < (duration + startTime) * 512) {
@@ -479,8 +478,8 @@ namespace Plugin_ASLBreathEffort
             }
             startTime += duration;
 
-            duration = (double)_inspRelease / (double)100 * period;
-            tau = duration / a;
+            duration = (double)_inspRelease / 100 * period;
+            tau = duration / timeConstantsPerPhase;
             i = 0;
 
             while (j < (duration + startTime) * 512) {
@@ -495,7 +494,7 @@ namespace Plugin_ASLBreathEffort
 
             startTime += duration;
 
-            duration = (double)_pause / (double)100 * period;
+            duration = (double)_pause / 100 * period;
             while (j < (duration + startTime) * 512) {
                 if (j < time.Length) {
                     Values.Add(new Data { Time = time[j], Pressure = 0 });
@@ -504,8 +503,8 @@ namespace Plugin_ASLBreathEffort
             }
             startTime += duration;
 
-            duration = (double)_expRise / (double)100 * period;
-            tau = duration / a;
+            duration = (double)_expRise / 100 * period;
+            tau = duration / timeConstantsPerPhase;
             i = 0;
 
             while (j < (duration + startTime) * 512) {
@@ -518,7 +517,7 @@ namespace Plugin_ASLBreathEffort
             }
             startTime += duration;
 
-            duration = (double)_expHold / (double)100 * period;
+            duration = (double)_expHold / 100 * period;
 
             while (j < (duration + startTime) * 512) {
                 if (j < time.Length) {
@@ -528,8 +527,8 @@ namespace Plugin_ASLBreathEffort
             }
             startTime += duration;
 
-            duration = (double)_expRelease / (double)100 * period;
-            tau = duration / a;
+            duration = (double)_expRelease / 100 * period;
+            tau = duration / timeConstantsPerPhase;
             i = 0;
 
             while (j < (duration + startTime) * 512) {
@@ -583,15 +582,15 @@ namespace Plugin_ASLBreathEffort
             // theta)/sin(theta) equal 1 at t = 0, so every phase starts exactly at its previous
             // level. For a 1.3 s phase, tau = 0.13 and theta ≈ 0.129 rad.
             double wn = 1.0;
-            byte a = 10;
+            byte timeConstantsPerPhase = 10;
 
             for (int t = 0; t < time.Length; t++) {
                 time[t] = (double)t / 512;
             }
             double startTime = 0; //current start time of the computed slope
 
-            double duration = (double)_inspRise / (double)100 * period;
-            double tau = duration / a;
+            double duration = (double)_inspRise / 100 * period;
+            double tau = duration / timeConstantsPerPhase;
             double theta = Math.Atan(wn * tau);
             int i = 0;
             int j = 0;
@@ -609,7 +608,7 @@ namespace Plugin_ASLBreathEffort
             //time gap of j/512 already added to the list
             startTime += duration;
 
-            duration = (double)_inspHold / (double)100 * period;
+            duration = (double)_inspHold / 100 * period;
 
             //Plateau
             while (j < (duration + startTime) * 512) {
@@ -620,8 +619,8 @@ namespace Plugin_ASLBreathEffort
             }
             startTime += duration;
 
-            duration = (double)_inspRelease / (double)100 * period;
-            tau = duration / a;
+            duration = (double)_inspRelease / 100 * period;
+            tau = duration / timeConstantsPerPhase;
             theta = Math.Atan(wn * tau);
             i = 0;
 
@@ -636,7 +635,7 @@ namespace Plugin_ASLBreathEffort
 
             startTime += duration;
 
-            duration = (double)_pause / (double)100 * period;
+            duration = (double)_pause / 100 * period;
             while (j < (duration + startTime) * 512) {
                 if (j < time.Length) {
                     Values.Add(new Data { Time = time[j], Pressure = 0 });
@@ -645,8 +644,8 @@ namespace Plugin_ASLBreathEffort
             }
             startTime += duration;
 
-            duration = (double)_expRise / (double)100 * period;
-            tau = duration / a;
+            duration = (double)_expRise / 100 * period;
+            tau = duration / timeConstantsPerPhase;
             theta = Math.Atan(wn * tau);
             i = 0;
 
@@ -660,7 +659,7 @@ namespace Plugin_ASLBreathEffort
             }
             startTime += duration;
 
-            duration = (double)_expHold / (double)100 * period;
+            duration = (double)_expHold / 100 * period;
 
             while (j < (duration + startTime) * 512) {
                 if (j < time.Length) {
@@ -670,8 +669,8 @@ namespace Plugin_ASLBreathEffort
             }
             startTime += duration;
 
-            duration = (double)_expRelease / (double)100 * period;
-            tau = duration / a;
+            duration = (double)_expRelease / 100 * period;
+            tau = duration / timeConstantsPerPhase;
             theta = Math.Atan(wn * tau);
             i = 0;
 
