@@ -184,7 +184,7 @@ namespace Plugin_ASLBreathEffort
         /// Called on each parameter change, updates the parameter matching the variable name of the slider that actually performed the change.
         /// </summary>
         public void UpdateData(object sender, System.EventArgs e) {
-            //We are sure to find a RadialSliderModel, since this event is registred only to radialsliders
+            //We are sure to find a RadialSliderProperties, since this event is registred only to radialsliders
             RadialSliderProperties model = sender as RadialSliderProperties;
             // Convert.ToByte throws OverflowException for values outside 0–255, so slider ranges
             // have to fit in a byte.
